@@ -1,0 +1,9 @@
+namespace Clients.EvbeNor.Models
+{
+    public class DeleteOrderData
+    {
+        public DeleteOrderData()
+        {
+        }
+    }
+}

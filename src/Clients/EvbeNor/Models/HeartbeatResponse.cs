@@ -1,0 +1,7 @@
+namespace Clients.EvbeNor.Models
+{
+    public class HeartbeatResponse : ResponseBase
+    {
+        public HeartbeatResponse() {}
+    }
+}

@@ -1,0 +1,9 @@
+namespace Clients.EvbeNor.Models
+{
+    public class SetBonusLimitResponse : ResponseBase
+    {
+        public SetBonusLimitResponse()
+        {
+        }
+    }
+}

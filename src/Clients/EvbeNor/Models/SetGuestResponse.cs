@@ -1,0 +1,7 @@
+namespace Clients.EvbeNor.Models
+{
+    public class SetGuestResponse : ResponseBase
+    {
+        public SetGuestResponse() { }
+    }
+}

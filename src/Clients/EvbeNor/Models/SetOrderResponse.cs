@@ -1,0 +1,11 @@
+using System.Net;
+
+namespace Clients.EvbeNor.Models
+{
+    public class SetOrderResponse : ResponseBase
+    {
+        public HttpStatusCode StatusCode { get; internal set; }
+
+        public SetOrderResponse() { }
+    }
+}
