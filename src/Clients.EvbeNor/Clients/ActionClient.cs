@@ -37,8 +37,8 @@ namespace Clients.EvbeNor.Clients
 
 		public Subject<DataObject> OnUpdatePosProperties { get; private set; }
 
-		public Subject<(Guid transactionId, Guid dishId, string phone)> OnCheckIn { get; private set; }
-		public Subject<(Guid transactionId, Guid dishId)> OnBonusesSpend { get; private set; }
+		public Subject<(Guid transactionId, Guid orderId, string guestPhone)> OnCheckIn { get; private set; }
+		public Subject<(Guid transactionId, Guid orderId)> OnBonusesSpend { get; private set; }
         
         private TimeSpan _reconnectTimeout = TimeSpan.FromSeconds(10);
 
@@ -54,8 +54,8 @@ namespace Clients.EvbeNor.Clients
 
 			OnUpdatePosProperties = new Subject<DataObject>();
 
-			OnCheckIn = new Subject<(Guid transactionId, Guid dishId, string phone)>();
-			OnBonusesSpend = new Subject<(Guid, Guid dishId)>();
+			OnCheckIn = new Subject<(Guid transactionId, Guid orderId, string guestPhone)>();
+			OnBonusesSpend = new Subject<(Guid, Guid orderId)>();
 
 			_webSocket.OnMessage += OnMessage;
             _webSocket.OnClose += OnClose;

@@ -4,9 +4,8 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Clients.EvbeNor.Interfaces;
 using Clients.EvbeNor.Models;
-using Clients.General.Enums;
-using Clients.General.ExceptionHandling;
 using Clients.General.Extensions;
+using RestSharp;
 using Serilog;
 
 namespace Clients.EvbeNor.Clients
