@@ -438,7 +438,7 @@ namespace Clients.EvbeNor.Clients
                 while (_reconnect)
                 {
                     Thread.Sleep(_reconnectTimeout);
-                    if (!_webSocket.IsAlive)
+                    if (_reconnect && !_webSocket.IsAlive)
                     {
                         _logger.Information("WebSocket reconnect.");
 
