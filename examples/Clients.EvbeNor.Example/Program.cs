@@ -66,6 +66,7 @@ actionClient.OnBonusesSpend.Subscribe(command =>
     Console.WriteLine($"bonuses_spend: transaction={command.transactionId}, order={command.orderId}");
     actionClient.SendBonusesSpendInfo(command.transactionId);
 });
+actionClient.OnUpdatePosProperties.Subscribe(data => Console.WriteLine($"update_pos_data: transaction={data.TransactionId}"));
 actionClient.Connect();
 Console.WriteLine($"Channel connected: {webSocket.IsAlive}. Press Enter to stop.");
 
