@@ -120,14 +120,20 @@ namespace Clients.EvbeNor.Tests
         }
 
         [Fact]
-        public void ChecksAnswerWithoutARequest()
+        public void ChecksAnswerWithoutARequestAndAnUnreachableServiceAnswersWithTheError()
         {
-            var offline = new OrdersClient(Logger.None, new EvbeNorSettings { BaseUri = new Uri("http://127.0.0.1:9"), AuthToken = ServerFixture.Token });
+            var unreachable = new EvbeNorSettings { BaseUri = new Uri("http://127.0.0.1:9"), AuthToken = ServerFixture.Token };
+            var offline = new OrdersClient(Logger.None, unreachable);
             var tooMany = Enumerable.Range(0, 100).Select(_ => new Order(HostOrder())).ToList<IOrder>();
 
             Assert.Equal(new[] { "Phone is null." }, offline.SetGuest(Guid.NewGuid(), " ").Errors);
             Assert.Equal(new[] { "Max sum must be greater than zero" }, offline.SetBonusLimit(Guid.NewGuid(), 0m).Errors);
             Assert.Throws<ArgumentException>(() => offline.SetOrders(tooMany, Mock.Of<IOperationService>()));
+
+            Assert.Contains("127.0.0.1:9", Assert.Single(offline.SetOrders(tooMany.Take(1), Mock.Of<IOperationService>()).Errors));
+            Assert.Contains("127.0.0.1:9", Assert.Single(offline.SetGuest(Guid.NewGuid(), "+79000000003").Errors));
+            Assert.Contains("127.0.0.1:9", Assert.Single(offline.SetBonusLimit(Guid.NewGuid(), 250m).Errors));
+            Assert.Contains("127.0.0.1:9", Assert.Single(new AuthClient(Logger.None, unreachable).Connect(new[] { "127.0.0.1" }, 9042, new Version(1, 0), true).Errors));
         }
     }
 }

@@ -48,7 +48,7 @@ namespace Clients.EvbeNor.Clients
                     }, "application/json");
 
                 var response = RestClient.SafeExecute<ConnectResponse>(request, Logger);
-                var connectInfo = response.Data;
+                var connectInfo = response.Data ?? new ConnectResponse { Errors = new ReadOnlyCollection<string>(new List<string> { response.ErrorException?.Message }) };
 
                 connectInfo.IsSuccess = response.IsSuccessful;
                 

@@ -139,9 +139,13 @@ namespace Clients.EvbeNor.Clients
 					order_phones      = clientPhones
 				}, "application/json");
 
-				var result = RestClient.Execute<SetOrdersResponse>(request).Data;
+				var response = RestClient.Execute<SetOrdersResponse>(request, Logger);
+				var result = response.Data ?? new SetOrdersResponse { Errors = new List<string> { response.ErrorException?.Message }.AsReadOnly() };
 
-				Logger.Information("Групповая отправка прошла успешно. Отправлены слудующие заказы: {@Orders}", orders.Select(item => new { item.Id, item.Number }));
+				if (response.IsSuccessful && result.IsSuccess)
+				{
+					Logger.Information("Групповая отправка прошла успешно. Отправлены слудующие заказы: {@Orders}", orders.Select(item => new { item.Id, item.Number }));
+				}
 
 				return result;
 			}
@@ -165,7 +169,8 @@ namespace Clients.EvbeNor.Clients
                     var request = new RestRequest(string.Format(ApiGuestPath, orderId), Method.Patch)
                         .AddJsonBody(new { phone = phone }, "application/json");
 
-                    return RestClient.Execute<SetGuestResponse>(request, Logger).Data;
+                    var response = RestClient.Execute<SetGuestResponse>(request, Logger);
+                    return response.Data ?? new SetGuestResponse { Errors = new List<string> { response.ErrorException?.Message }.AsReadOnly() };
                 }
 
                 return new SetGuestResponse { Errors = new List<string> { "Phone is null." }.AsReadOnly() };
@@ -196,7 +201,8 @@ namespace Clients.EvbeNor.Clients
                 var request = new RestRequest("api/v1/plugins/orders/max_sum", Method.Post)
                     .AddJsonBody(new { order_id = orderId, max_sum = maxSum }, "application/json");
 
-                return RestClient.Execute<SetBonusLimitResponse>(request, Logger).Data;
+                var response = RestClient.Execute<SetBonusLimitResponse>(request, Logger);
+                return response.Data ?? new SetBonusLimitResponse { Errors = new List<string> { response.ErrorException?.Message }.AsReadOnly() };
             }
             catch (Exception ex)
             {
