@@ -55,7 +55,7 @@ namespace Clients.EvbeNor.Clients
 			OnUpdatePosProperties = new Subject<DataObject>();
 
 			OnCheckIn = new Subject<(Guid transactionId, Guid orderId, string guestPhone)>();
-			OnBonusesSpend = new Subject<(Guid, Guid orderId)>();
+			OnBonusesSpend = new Subject<(Guid transactionId, Guid orderId)>();
 
 			_webSocket.OnMessage += OnMessage;
             _webSocket.OnClose += OnClose;
@@ -149,7 +149,7 @@ namespace Clients.EvbeNor.Clients
         /// <param name="maxSum">Максимальная сумма счета</param>
         public void SendCheckInInfo(Guid transactionId, decimal maxSum)
         {
-            var paymentTypes = new Dictionary<string, object>
+            var args = new Dictionary<string, object>
             {
                 {"payment_limit", new Dictionary<string, decimal>
                 {
@@ -158,7 +158,7 @@ namespace Clients.EvbeNor.Clients
                 } }
             };
 
-            SendAction(CheckInCommandName, transactionId, paymentTypes);
+            SendAction(CheckInCommandName, transactionId, args);
         }
 
         /// <summary>
