@@ -38,7 +38,7 @@ namespace Clients.EvbeNor.Clients
         {
             try
             {
-                var request = new RestSharp.RestRequest(ApiConnectPath, RestSharp.Method.Post)
+                var request = new RestRequest(ApiConnectPath, Method.Post)
                     .AddJsonBody(new
                     {
                         machine_name = string.Format(PluginAddress, pluginIps.First(), pluginPort),
@@ -75,7 +75,7 @@ namespace Clients.EvbeNor.Clients
         {
             try
             {
-                var request = new RestSharp.RestRequest(ApiDisconnectPath, RestSharp.Method.Post);
+                var request = new RestRequest(ApiDisconnectPath, Method.Post);
 
                 if (exception == null)
                 {
@@ -88,7 +88,7 @@ namespace Clients.EvbeNor.Clients
                 {
                     request.AddJsonBody(new
                     {
-                        error_message = exception?.Message
+                        error_message = exception.Message
                     }, "application/json");
                 }
 
