@@ -12,28 +12,28 @@ namespace Clients.EvbeNor.Authenticators
         private const string AuthorizationHeaderName = "Authorization";
 
         private const string ContentTypeHeaderName = "Content-type";
-        private const string ContentTypeHeaderKey = "application/json";
+        private const string ContentTypeHeaderValue = "application/json";
 
-        private readonly ILogger             Logger;
-        private readonly IEvbeNorSettings     Settings;
+        private readonly ILogger _logger;
+        private readonly IEvbeNorSettings _settings;
 
         public EvbeNorAuthenticator(ILogger logger, IEvbeNorSettings settings)
         {
-            Logger   = logger;
-            Settings = settings;
+            _logger = logger;
+            _settings = settings;
         }
 
         public ValueTask Authenticate(RestClient client, RestRequest request)
         {
             try
             {
-                AddEvbeNorHeaders(request, Settings);
+                AddEvbeNorHeaders(request, _settings);
 
                 return new ValueTask();
             }
             catch (Exception exception)
             {
-                Logger.Error(exception, "При аутентификации произошла ошибка: {ErrorMessage}", exception.Message);
+                _logger.Error(exception, "При аутентификации произошла ошибка: {ErrorMessage}", exception.Message);
                 return new ValueTask(Task.FromException(exception));
             }
         }
@@ -41,7 +41,7 @@ namespace Clients.EvbeNor.Authenticators
         public RestRequest AddEvbeNorHeaders(RestRequest request, IEvbeNorSettings settings)
         {
             request.AddOrUpdateHeader(AuthorizationHeaderName, settings.AuthToken);
-            request.AddOrUpdateHeader(ContentTypeHeaderName, ContentTypeHeaderKey);
+            request.AddOrUpdateHeader(ContentTypeHeaderName, ContentTypeHeaderValue);
 
             return request;
         }

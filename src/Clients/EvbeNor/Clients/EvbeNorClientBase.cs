@@ -14,14 +14,14 @@ namespace Clients.EvbeNor.Clients
     {
         public readonly ILogger Logger;
 
-        private readonly IEvbeNorSettings Settings;
+        private readonly IEvbeNorSettings _settings;
         
         protected EvbeNorClientBase(ILogger logger, IEvbeNorSettings settings)
         {
             Logger = logger;
-            Settings = settings;
+            _settings = settings;
 
-            RestClient = new RestClient(Settings.BaseUri)
+            RestClient = new RestClient(_settings.BaseUri)
             {
                 Authenticator = new EvbeNorAuthenticator(logger, settings)
             };
