@@ -226,8 +226,7 @@ namespace Clients.EvbeNor.Clients
             }
             catch (Exception ex)
             {
-                var response = new RestResponse { ErrorException = ex, ErrorMessage = ex.Message};
-                return response;
+                return new RestResponse { ErrorException = ex, ErrorMessage = ex.Message };
             }
         }
 
@@ -238,11 +237,11 @@ namespace Clients.EvbeNor.Clients
             return GetPhoneFromOrder(JsonConvert.SerializeObject(order, _setting), operationService);
         }
 
-        private  string GetPhoneFromOrder(string orderJson, IOperationService operationService)
+        private string GetPhoneFromOrder(string orderJson, IOperationService operationService)
         {
             try
             {
-                var   orderObject = JsonConvert.DeserializeObject<JObject>(orderJson);
+                var orderObject = JsonConvert.DeserializeObject<JObject>(orderJson);
                 string phone = null;
                 if (orderObject["Client"]?["Phones"]?.Any() == true)
                 {
@@ -251,7 +250,7 @@ namespace Clients.EvbeNor.Clients
                 else if (orderObject["CustomerIds"]?.Any() == true)
                 {
                     var clientId = orderObject["CustomerIds"].First().ToObject<Guid>();
-                    phone        = operationService.TryGetClientById(clientId)?.Phones?.First(e => e.IsMain).Value;
+                    phone = operationService.TryGetClientById(clientId)?.Phones?.First(e => e.IsMain).Value;
                 }
 
                 return phone;
